@@ -47,8 +47,8 @@ namespace GMTray
                 InitGMObjects();
             }
 
-            // isSettingAccNo is set and never reset in the shown code, so the account number is
-            // fetched by macro only once. Later changes come from the record-changed event.
+            // isSettingAccNo is reset only when the objects are attached, so the account number is
+            // fetched by macro once per attach. Later changes come from the record-changed event.
             if ( (bReturn && sAccNo == string.Empty) && !isSettingAccNo )
             {
                 isSettingAccNo = true;
