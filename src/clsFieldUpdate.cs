@@ -193,9 +193,8 @@ namespace GMTray
                         {
                             try
                             {
-                                // This uses the same "u" pattern as case 9, so both entries
-                                // produce identical output.
-                                sValue = string.Format("{0:u}", Convert.ToDateTime(sValue));
+                                // "U" is the universal full pattern; case 9 has the sortable "u".
+                                sValue = string.Format("{0:U}", Convert.ToDateTime(sValue));
                             }
                             catch
                             {
