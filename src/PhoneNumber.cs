@@ -177,9 +177,8 @@ namespace GMTray
 
         public override int GetHashCode()
         {
-            // The hash uses the raw text while Equals compares digits, so equal numbers can hash
-            // differently.
-            return _rawNumber.GetHashCode();
+            // The hash uses the digits, as Equals does.
+            return Stripped().GetHashCode();
         }
 
         #region IFormattable

@@ -108,9 +108,8 @@ namespace GMTray
 
 		public override int GetHashCode()
 		{
-			// The hash uses the raw text while Equals compares stripped digits, so "123-45-6789"
-			// and "123456789" are equal yet can hash differently.
-			return _rawNumber.GetHashCode();
+			// The hash uses the stripped digits, as Equals does.
+			return Stripped().GetHashCode();
 		}
 
 		#region IFormattable
