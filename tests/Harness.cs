@@ -47,6 +47,9 @@ namespace GMTray.Tests
 
         public void Dispose()
         {
+            // A write-back's own update starts one more change half a second later; it must find
+            // the client still there (see clsFieldUpdate.PerformChange).
+            Thread.Sleep(1000);
             Type("quit");
             Assert.True(proc.WaitForExit(10000));
             Thread.Sleep(300);

@@ -42,7 +42,7 @@ namespace GMTray.Tests
 
                 Client.WaitFor(() => GMWatcher.GetMacro("contact1->PHONE1") == "1-555-123-4567");
                 Client.WaitFor(() => GMWatcher.GetMacro("contact2->USERDEF01") == "123-45-6789");
-                Thread.Sleep(1500);
+                Thread.Sleep(1000);
                 Assert.Equal("5551234567", GMWatcher.GetMacro("contact1->PHONE2"));
                 // The start shows the record once, and each write-back's refresh once more.
                 Assert.Equal(3, Regex.Matches(client.Output, "Current record:").Count);
@@ -68,14 +68,16 @@ namespace GMTray.Tests
         public void ShutdownDropsTheObjectsAndANewClientIsAttachedAgain()
         {
             GMWatcher.sSettings = Client.Settings("<Field name='PHONE1' type='0'/>");
-            using (new Client())
+            using (Client first = new Client())
             {
                 Assert.True(GMWatcher.IsGMRunning());
+                first.Type("next");
             }
             Assert.False(GMWatcher.IsGMRunning());
             // With the data object dropped, Encode gives its input back instead of calling the gone client.
             Assert.Equal("secret", GMWatcher.Encode("secret"));
 
+            // The new client is on its first record again, and the update is written there.
             using (Client client = new Client())
             {
                 Assert.True(GMWatcher.IsGMRunning());
