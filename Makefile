@@ -3,8 +3,9 @@
 NATIVE := $(CURDIR)/stubs/bin/libUser32.so
 STUBS := LD_PRELOAD=$(NATIVE) LD_LIBRARY_PATH=$(CURDIR)/stubs/bin
 
+# The date formats' expected texts are UTC's.
 test: $(NATIVE)
-	$(STUBS) dotnet test tests/GMTray.Tests.csproj
+	TZ=UTC $(STUBS) dotnet test tests/GMTray.Tests.csproj
 
 $(NATIVE): stubs/user32.c
 	mkdir -p stubs/bin
