@@ -82,7 +82,7 @@ namespace GMClient
                         MoveTo((XmlElement)records[(i + 1) % records.Count]);
                     }
                     else if (w[0] == "goto" && w.Length > 1)
-                        MoveTo(FindRecord(w[1]));
+                        MoveTo(FindRecord("ACCOUNTNO", w[1]));
                     else if (w[0] == "set" && w.Length > 1)
                         SetField(current, w[1], w.Length > 2 ? w[2] : string.Empty, true);
                     else
@@ -104,10 +104,11 @@ namespace GMClient
                     Console.WriteLine("  {0,-10} {1}", field.Name, field.Value);
         }
 
-        static XmlElement FindRecord(string sAccountNo)
+        /// <summary>The record whose contact1 field (ACCOUNTNO or RECID) has this value, or null.</summary>
+        static XmlElement FindRecord(string sField, string sValue)
         {
             foreach (XmlElement rec in data.SelectNodes("Contacts/Record"))
-                if (rec["contact1"].GetAttribute("ACCOUNTNO") == sAccountNo) return rec;
+                if (rec["contact1"].GetAttribute(sField) == sValue) return rec;
             return null;
         }
 
@@ -230,7 +231,7 @@ namespace GMClient
                 }
                 else if (sCall == "ReadContact")
                 {
-                    XmlElement rec = FindRecord(Arg(req, "AccountNo"));
+                    XmlElement rec = FindRecord("ACCOUNTNO", Arg(req, "AccountNo"));
                     if (bOk = rec != null)
                         foreach (XmlElement table in rec.ChildNodes)
                             foreach (XmlAttribute field in table.Attributes)
@@ -238,9 +239,7 @@ namespace GMClient
                 }
                 else if (sCall == "WriteContact")
                 {
-                    XmlElement rec = null;
-                    foreach (XmlElement r in data.SelectNodes("Contacts/Record"))
-                        if (r["contact1"].GetAttribute("RECID") == Arg(req, "recid")) rec = r;
+                    XmlElement rec = FindRecord("RECID", Arg(req, "recid"));
                     bOk = rec != null;
                     foreach (XmlElement el in req.DocumentElement.SelectNodes("data"))
                         if (bOk && el.GetAttribute("name") != "recid")
