@@ -3,9 +3,9 @@
 NATIVE := $(CURDIR)/stubs/bin/libUser32.so
 STUBS := LD_PRELOAD=$(NATIVE) LD_LIBRARY_PATH=$(CURDIR)/stubs/bin
 
-# The date formats' expected texts are UTC's.
+# The tests run outside UTC, where the UTC date formats must still keep their own text.
 test: $(NATIVE)
-	TZ=UTC $(STUBS) dotnet test tests/GMTray.Tests.csproj
+	TZ=America/New_York $(STUBS) dotnet test tests/GMTray.Tests.csproj
 
 $(NATIVE): stubs/user32.c
 	mkdir -p stubs/bin

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Xml;
 using GoldMine;
@@ -168,7 +169,9 @@ namespace GMTray
                         {
                             try
                             {
-                                sValue = string.Format("{0:r}", Convert.ToDateTime(sValue));
+                                // Cases 8-10 read a time without a zone as UTC, and a time with one
+                                // in UTC, so their own text reads back as the same time.
+                                sValue = string.Format("{0:r}", DateTime.Parse(sValue, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal));
                             }
                             catch
                             {
@@ -181,7 +184,7 @@ namespace GMTray
                         {
                             try
                             {
-                                sValue = string.Format("{0:u}", Convert.ToDateTime(sValue));
+                                sValue = string.Format("{0:u}", DateTime.Parse(sValue, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal));
                             }
                             catch
                             {
@@ -194,7 +197,7 @@ namespace GMTray
                             try
                             {
                                 // "U" is the universal full pattern; case 9 has the sortable "u".
-                                sValue = string.Format("{0:U}", Convert.ToDateTime(sValue));
+                                sValue = string.Format("{0:U}", DateTime.Parse(sValue, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal));
                             }
                             catch
                             {

@@ -141,6 +141,8 @@ namespace GMTray.Tests
         [InlineData(9, "12/13/2026 15:04", "2026-12-13 15:04:00Z")]
         [InlineData(10, "12/13/2026 15:04", "Sunday, December 13, 2026 3:04:00 PM")]
         [InlineData(11, "12/13/2026 15:04", "2026-12-13T15:04:00")]
+        [InlineData(8, "Sun, 13 Dec 2026 15:04:00 GMT", "Sun, 13 Dec 2026 15:04:00 GMT")]
+        [InlineData(9, "2026-12-13 15:04:00Z", "2026-12-13 15:04:00Z")]
         [InlineData(3, "twelve", "twelve")]
         [InlineData(4, "someday", "someday")]
         public void EachFormatGivesItsText(int nFormat, string sValue, string sExpected)
