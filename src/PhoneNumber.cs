@@ -18,9 +18,7 @@ namespace GMTray
 
         private bool isUS()
         {
-            string test = Stripped();
-
-            return isUS(test);
+            return isUS(Stripped());
         }
 
         private bool isUS(string sTest)
