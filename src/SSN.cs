@@ -95,8 +95,7 @@ namespace GMTray
 
 		public override bool Equals(object obj)
 		{
-			if (obj == null
-			)
+			if (obj == null)
 				return false;
 			
 			SSN s = obj as SSN;
